@@ -1,0 +1,11 @@
+using ConfigInjector;
+
+namespace OfficeAddin.Configuration
+{
+    /// <summary>
+    /// Configuration setting holding a string value.
+    /// </summary>
+    public class AutoUpdateTrack : ConfigurationSetting<string>
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using ConfigInjector;
+
+namespace OfficeAddin.Configuration
+{
+    /// <summary>
+    /// Sets the api key used to publish logs to SEQ
+    /// </summary>
+    public class SeqApiKey : ConfigurationSetting<string>
+    {
+    }
+}

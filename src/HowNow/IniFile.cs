@@ -1,0 +1,62 @@
+using OfficeAddin.Models;
+using System;
+using System.Runtime.InteropServices;
+using System.Text;
+
+namespace OfficeAddin.HowNow
+{
+    public class IniFile
+    {
+        [DllImport("kernel32")]
+        private static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
+
+        [DllImport("kernel32")]
+        private static extern int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
+
+        /// <summary>
+        /// Fills each IniData property from the same-named key in the HowNow section. Values are
+        /// read into a 255-character buffer, so longer values are truncated.
+        /// </summary>
+        public static IniData Get(string path)
+        {
+            var data = new IniData();
+            var builder = new StringBuilder(255);
+
+            var proInfos = typeof(IniData).GetProperties();
+            foreach (var info in proInfos)
+            {
+                GetPrivateProfileString("HowNow", info.Name, string.Empty, builder, 255, path);
+                var propertyInfo = data.GetType().GetProperty(info.Name);
+
+                if (propertyInfo.PropertyType.FullName == "System.String")
+                {
+                    propertyInfo.SetValue(data, builder.ToString(), null);
+                }
+                else
+                {
+                    // A missing key gives an empty string, and Convert.ToBoolean throws on that,
+                    // so every bool key must be "True" or "False".
+                    propertyInfo.SetValue(data, Convert.ToBoolean(builder.ToString()), null);
+                }
+            }
+
+            return data;
+        }
+
+        /// <summary>
+        /// Returns an empty string, not defaultValue, when the path, section or key is blank.
+        /// </summary>
+        public static string Read(string filePath, string section, string key, string defaultValue = "")
+        {
+            if (string.IsNullOrWhiteSpace(filePath) || string.IsNullOrWhiteSpace(section) || string.IsNullOrWhiteSpace(key))
+            {
+                return string.Empty;
+            }
+
+            var builder = new StringBuilder(255);
+            GetPrivateProfileString(section, key, defaultValue, builder, 255, filePath);
+
+            return builder.ToString();
+        }
+    }
+}
