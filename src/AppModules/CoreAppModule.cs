@@ -10,6 +10,8 @@ using OfficeAddin.Configuration;
 using OfficeAddin.HowNow;
 using OfficeAddin.Models;
 using Serilog;
+using Excel = Microsoft.Office.Interop.Excel;
+using Word = Microsoft.Office.Interop.Word;
 
 namespace OfficeAddin.AppModules
 {

@@ -9,6 +9,8 @@ using OfficeAddin.HowNow;
 using OfficeAddin.Models;
 using OfficeAddin.Utils;
 using Serilog;
+using Excel = Microsoft.Office.Interop.Excel;
+using Word = Microsoft.Office.Interop.Word;
 
 namespace OfficeAddin.AppModules
 {

@@ -1,0 +1,6 @@
+namespace OfficeAddin.AppModules
+{
+    public interface IWordOpenFileState : IOpenFileState
+    {
+    }
+}

@@ -1,0 +1,14 @@
+namespace OfficeAddin.Models
+{
+    /// <summary>
+    /// Names of the properties attached to every log event.
+    /// </summary>
+    public enum LogFields
+    {
+        ApplicationName,
+        EnvironmentName,
+        EnvironmentType,
+        ApplicationVersion,
+        Application
+    }
+}
