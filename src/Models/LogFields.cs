@@ -9,6 +9,7 @@ namespace OfficeAddin.Models
         EnvironmentName,
         EnvironmentType,
         ApplicationVersion,
+        MergeDeployVersion,
         Application
     }
 }

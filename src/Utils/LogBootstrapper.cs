@@ -38,7 +38,7 @@ namespace OfficeAddin.Utils
                 .Enrich.WithProperty(nameof(LogFields.ApplicationName), "HowNow.OfficeAddin")
                 .Enrich.WithProperty(nameof(LogFields.EnvironmentName), environment)
                 .Enrich.WithProperty(nameof(LogFields.EnvironmentType), environmentType)
-                .Enrich.WithProperty(nameof(LogFields.ApplicationVersion), mergeDeployVersion)
+                .Enrich.WithProperty(nameof(LogFields.MergeDeployVersion), mergeDeployVersion)
                 .Enrich.WithProperty(nameof(LogFields.Application), application)
                 .Enrich.WithProperty(nameof(LogFields.ApplicationVersion), applicationVersion)
                 .WriteTo.Seq(serverUrl: seqUri.ToString(), 
