@@ -24,12 +24,13 @@ namespace OfficeHost
                     var host = Host.Create(args.ElementAtOrDefault(1), out _);
                     Console.WriteLine(host.Load(args[0]));
                     string line;
-                    while ((line = Console.ReadLine()) != null)
+                    do
                     {
+                        // The end of the input closes the host as quit does.
+                        line = Console.ReadLine() ?? "quit";
                         Console.WriteLine(host.Run(line));
-                        if (line.Trim() == "quit")
-                            break;
                     }
+                    while (line.Trim() != "quit");
 
                     return 0;
                 default:
