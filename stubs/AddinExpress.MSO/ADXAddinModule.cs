@@ -67,35 +67,32 @@ namespace AddinExpress.MSO
         public static string ProgId(Type t) =>
             t.GetCustomAttributes(typeof(ProgIdAttribute), false).Cast<ProgIdAttribute>().FirstOrDefault()?.Value ?? t.FullName;
 
-        protected static void ADXRegister(Type t)
+        protected static void ADXRegister(Type t) => ForEachHostApp(t, (module, addinKey) =>
+        {
+            using (var key = Registry.CurrentUser.CreateSubKey(addinKey))
+            {
+                key.SetValue("FriendlyName", module.AddinName);
+                key.SetValue("Description", module.Description);
+                key.SetValue("LoadBehavior", 3, RegistryValueKind.DWord);
+            }
+        });
+
+        protected static void ADXUnregister(Type t) => ForEachHostApp(t, (module, addinKey) => Registry.CurrentUser.DeleteSubKeyTree(addinKey, false));
+
+        /// <summary>
+        /// Calls action with a module of type t and its registration key, for each app in its
+        /// SupportedApps.
+        /// </summary>
+        private static void ForEachHostApp(Type t, Action<ADXAddinModule, string> action)
         {
             using (var module = (ADXAddinModule)Activator.CreateInstance(t))
             {
-                foreach (var app in HostApps(module.SupportedApps))
+                foreach (var app in new[] { ADXOfficeHostApp.ohaWord, ADXOfficeHostApp.ohaExcel }.Where(app => module.SupportedApps.HasFlag(app)))
                 {
-                    using (var key = Registry.CurrentUser.CreateSubKey(AddinsKey(app) + @"\" + ProgId(t)))
-                    {
-                        key.SetValue("FriendlyName", module.AddinName);
-                        key.SetValue("Description", module.Description);
-                        key.SetValue("LoadBehavior", 3, RegistryValueKind.DWord);
-                    }
+                    action(module, AddinsKey(app) + @"\" + ProgId(t));
                 }
             }
         }
-
-        protected static void ADXUnregister(Type t)
-        {
-            using (var module = (ADXAddinModule)Activator.CreateInstance(t))
-            {
-                foreach (var app in HostApps(module.SupportedApps))
-                {
-                    Registry.CurrentUser.DeleteSubKeyTree(AddinsKey(app) + @"\" + ProgId(t), false);
-                }
-            }
-        }
-
-        private static IEnumerable<ADXOfficeHostApp> HostApps(ADXOfficeHostApp apps) =>
-            new[] { ADXOfficeHostApp.ohaWord, ADXOfficeHostApp.ohaExcel }.Where(app => apps.HasFlag(app));
 
         public void OnConnection(object application)
         {

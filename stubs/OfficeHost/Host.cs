@@ -81,9 +81,9 @@ namespace OfficeHost
                 switch (words[0])
                 {
                     case "open":
-                        return "opened " + _app.Open(argument, false).FullName;
+                        return "opened " + _app.Open(argument).FullName;
                     case "new":
-                        return "created " + _app.Open(null, false).FullName;
+                        return "created " + _app.Open(null).FullName;
                     case "activate":
                         _app.Activate(_app.Find(argument));
                         return "activated " + _app.ActiveFile.FullName;

@@ -46,15 +46,18 @@ namespace OfficeHost
 
         internal abstract void ReportViewClose(ProtectedView view, bool edit);
 
-        internal HostFile Open(string path, bool protectedView)
+        /// <summary>
+        /// Opens the file at path, or a new one for no path, and makes it the active one.
+        /// </summary>
+        internal HostFile Open(string path)
         {
-            var file = path == null ? new HostFile(this, NewFileName + ++_created) : new HostFile(this, Path.GetFullPath(path), File.ReadAllBytes(path));
-            if (protectedView)
-                return file;
+            var file = path == null ? new HostFile(this, NewFileName + ++_created) : Read(path);
             Files.Add(file);
             Activate(file);
             return file;
         }
+
+        private HostFile Read(string path) => new HostFile(this, Path.GetFullPath(path), File.ReadAllBytes(path));
 
         internal void Activate(HostFile file)
         {
@@ -76,7 +79,7 @@ namespace OfficeHost
 
         internal HostFile View(string path)
         {
-            var view = new ProtectedView(Open(path, true));
+            var view = new ProtectedView(Read(path));
             Views.Add(view);
             ReportViewOpen(view);
             return view.File;
@@ -90,7 +93,7 @@ namespace OfficeHost
             var view = Views.FirstOrDefault(v => v.File.FullName == Path.GetFullPath(path)) ?? throw new ArgumentException("no Protected View of " + path);
             ReportViewClose(view, edit);
             Views.Remove(view);
-            return edit ? Open(path, false) : view.File;
+            return edit ? Open(path) : view.File;
         }
     }
 

@@ -23,6 +23,7 @@ namespace OfficeAddin.Tests
         private readonly HttpListener _seq = new HttpListener();
         private readonly List<string> _events = new List<string>();
         private readonly AppDomain _domain;
+        private readonly Host _host;
 
         public AddinSession(string app, params (string Key, string Value)[] settings)
         {
@@ -34,11 +35,9 @@ namespace OfficeAddin.Tests
             _seq.Prefixes.Add(seqUri);
             _seq.Start();
             _seq.BeginGetContext(Receive, null);
-            Host = Host.Create(TestConfig.Write(settings.Append(("SeqUri", seqUri)).ToArray()), out _domain);
-            Loaded = Host.Load(app);
+            _host = Host.Create(TestConfig.Write(settings.Append(("SeqUri", seqUri)).ToArray()), out _domain);
+            Loaded = _host.Load(app);
         }
-
-        public Host Host { get; }
 
         public string Loaded { get; }
 
@@ -50,7 +49,7 @@ namespace OfficeAddin.Tests
             get { lock (_events) return string.Join("\n", _events); }
         }
 
-        public string Run(string command) => Host.Run(command);
+        public string Run(string command) => _host.Run(command);
 
         /// <summary>
         /// Clicks the add button and answers each dialog that it opens with the button named answer
@@ -61,7 +60,7 @@ namespace OfficeAddin.Tests
             _domain.SetData("answer", answer);
             var answering = new Thread(() => _domain.DoCallBack(AnswerDialogs));
             answering.Start();
-            var clicked = Host.Run("click Add To HowNow");
+            var clicked = _host.Run("click Add To HowNow");
             _domain.SetData("answer", null);
             answering.Join();
             return clicked + "\n" + _domain.GetData("dialogs");
