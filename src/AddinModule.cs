@@ -150,6 +150,9 @@ namespace OfficeAddin
             var documents = this.WordApp.Documents
                 .Cast<Word.Document>()
                 .Select(d => d.FullName.ToLower())
+                .Concat(this.WordApp.ProtectedViewWindows
+                    .Cast<Word.ProtectedViewWindow>()
+                    .Select(w => w.Document.FullName.ToLower()))
                 .ToList();
 
             WordDocumentChange(documents);
@@ -164,6 +167,9 @@ namespace OfficeAddin
             var documents = this.ExcelApp.Workbooks
                 .Cast<Excel.Workbook>()
                 .Select(w => w.FullName.ToLower())
+                .Concat(this.ExcelApp.ProtectedViewWindows
+                    .Cast<Excel.ProtectedViewWindow>()
+                    .Select(w => w.Workbook.FullName.ToLower()))
                 .ToList();
 
             ExcelDocumentChange(documents);

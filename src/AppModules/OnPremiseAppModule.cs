@@ -104,9 +104,7 @@ namespace OfficeAddin.AppModules
                 }
                 catch (Exception ex)
                 {
-                    // This reads doc.FullName after the document has closed, so the logging call
-                    // itself may throw.
-                    _logger.ForContext("DocumentName", doc.FullName)
+                    _logger.ForContext("DocumentName", docFilePath)
                         .Error(ex, "Error adding Word Document to HowNow Server");
 
                     MessageBox.Show(
@@ -141,7 +139,7 @@ namespace OfficeAddin.AppModules
                 }
                 catch (Exception ex)
                 {
-                    Log.ForContext("WorkbookName", book.FullName)
+                    Log.ForContext("WorkbookName", docFilePath)
                         .Error(ex, "Error adding Excel Workbook to HowNow Server");
                     MessageBox.Show(
                         "Sorry, Something went wrong on the HowNow Server, Don't worry your document was saved to your local machine: " +

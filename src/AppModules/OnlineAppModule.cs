@@ -262,9 +262,11 @@ namespace OfficeAddin.AppModules
             if (GetEditAppInstallDirectoryInfo(out var directoryInfo) is false)
                 throw new Exception("Failed to get Edit App install folder");
 
-            // The comparison is case-insensitive because Windows paths are case-insensitive.
+            // The comparison is case-insensitive because Windows paths are case-insensitive. The folder
+            // ends with a separator, so a sibling folder whose name starts the same is not inside it.
             return Path.GetFullPath(Path.GetFullPath(filePath))
-                .StartsWith(Path.GetFullPath(directoryInfo.FullName), StringComparison.OrdinalIgnoreCase);
+                .StartsWith(Path.GetFullPath(directoryInfo.FullName).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar,
+                    StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>

@@ -34,9 +34,9 @@ namespace OfficeAddin.HowNow
                 }
                 else
                 {
-                    // A missing key gives an empty string, and Convert.ToBoolean throws on that,
-                    // so every bool key must be "True" or "False".
-                    propertyInfo.SetValue(data, Convert.ToBoolean(builder.ToString()), null);
+                    // A missing key gives an empty string, which reads as false; a bool key that is
+                    // there must be "True" or "False".
+                    propertyInfo.SetValue(data, builder.Length > 0 && Convert.ToBoolean(builder.ToString()), null);
                 }
             }
 

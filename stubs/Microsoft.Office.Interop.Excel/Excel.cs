@@ -12,12 +12,18 @@ namespace Microsoft.Office.Interop.Excel
         string Version { get; }
         Workbooks Workbooks { get; }
         Workbook ActiveWorkbook { get; }
+        ProtectedViewWindows ProtectedViewWindows { get; }
     }
 
     [ComImport, Guid("EAE50EED-F5ED-4EE5-94B8-4DD230B388C3"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Workbooks : IEnumerable
     {
         int Count { get; }
+    }
+
+    [ComImport, Guid("B3E7C2D4-61A9-4F08-8C5E-2A9D0F4B7E63"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface ProtectedViewWindows : IEnumerable
+    {
     }
 
     [ComImport, Guid("2778465A-6979-40DB-9A45-0325CBD9BC99"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]

@@ -12,12 +12,18 @@ namespace Microsoft.Office.Interop.Word
         string Version { get; }
         Documents Documents { get; }
         Document ActiveDocument { get; }
+        ProtectedViewWindows ProtectedViewWindows { get; }
     }
 
     [ComImport, Guid("9030451A-CFBA-4D6C-AF8C-D8BEC1CA831B"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Documents : IEnumerable
     {
         int Count { get; }
+    }
+
+    [ComImport, Guid("5A1F1B8E-2C0D-4E52-9B63-7D4C1A0F3E21"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface ProtectedViewWindows : IEnumerable
+    {
     }
 
     [ComImport, Guid("DC07816E-C456-41AA-8AC5-A5B76373B87F"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]

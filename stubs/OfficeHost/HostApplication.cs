@@ -112,6 +112,8 @@ namespace OfficeHost
 
         public Word.Document ActiveDocument => (Word.Document)Active;
 
+        public Word.ProtectedViewWindows ProtectedViewWindows => new FileList(Views);
+
         internal override void ReportChange() => Module?.RaiseAppEvent<ADXWordAppEvents>(e => e.RaiseDocumentChange());
 
         internal override void ReportViewOpen(ProtectedView view) => Module?.RaiseAppEvent<ADXWordAppEvents>(e => e.RaiseProtectedViewWindowOpen(view));
@@ -137,6 +139,8 @@ namespace OfficeHost
 
         public Excel.Workbook ActiveWorkbook => (Excel.Workbook)Active;
 
+        public Excel.ProtectedViewWindows ProtectedViewWindows => new FileList(Views);
+
         internal override void ReportChange() => Module?.RaiseAppEvent<ADXExcelAppEvents>(e => e.RaiseCommandBarsUpdate());
 
         internal override void ReportViewOpen(ProtectedView view) => Module?.RaiseAppEvent<ADXExcelAppEvents>(e => e.RaiseProtectedViewWindowOpen(view));
@@ -147,12 +151,15 @@ namespace OfficeHost
                 : Excel.XlProtectedViewCloseReason.xlProtectedViewCloseNormal)));
     }
 
+    /// <summary>
+    /// A copy of the open files, or of the Protected View windows.
+    /// </summary>
     [ComVisible(true)]
-    public class FileList : Word.Documents, Excel.Workbooks
+    public class FileList : Word.Documents, Excel.Workbooks, Word.ProtectedViewWindows, Excel.ProtectedViewWindows
     {
-        private readonly List<HostFile> _files;
+        private readonly List<object> _files;
 
-        public FileList(List<HostFile> files) => _files = files.ToList();
+        public FileList(IEnumerable<object> files) => _files = files.ToList();
 
         public int Count => _files.Count;
 

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Microsoft.Win32;
 using OfficeAddin.HowNow;
@@ -130,6 +131,9 @@ namespace OfficeAddin.Tests
             Assert.Equal(data.RecordPath, IniFile.Read(ini, "HOWNOW", "recordpath", "default"));
             Assert.Equal("default", IniFile.Read(ini, "HOWNOW", "NoSuchKey", "default"));
             Assert.Equal(string.Empty, IniFile.Read(" ", "HOWNOW", "RecordPath", "default"));
+
+            File.WriteAllLines(ini, File.ReadAllLines(ini).Where(line => !line.StartsWith("EnableLogging")));
+            Assert.False(IniFile.Get(ini).EnableLogging);
         }
 
         private static void SetHNXMode(string value)

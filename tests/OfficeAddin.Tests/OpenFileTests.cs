@@ -39,7 +39,7 @@ namespace OfficeAddin.Tests
         [Theory]
         [InlineData("word", "docx")]
         [InlineData("excel", "xlsx")]
-        public void AProtectedViewClosedToEditStaysOpenAndOneClosedOtherwiseIsMarkedClosed(string app, string extension)
+        public void AFileInProtectedViewStaysOpenUntilItsWindowClosesOtherThanToEdit(string app, string extension)
         {
             var edited = Write("edited." + extension);
             var viewed = Write("viewed." + extension);
@@ -47,6 +47,8 @@ namespace OfficeAddin.Tests
             using (var session = new AddinSession(app))
             {
                 session.Run("view " + viewed);
+                session.Run("new");
+                Assert.Equal(new[] { "Open", "Open" }, records.Select(Status));
                 session.Run("closeview " + viewed);
                 Assert.Equal(new[] { "Open", "Closed" }, records.Select(Status));
 
