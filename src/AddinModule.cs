@@ -103,8 +103,8 @@ namespace OfficeAddin
         /// </summary>
         private void AddinModule_AddinInitialize(object sender, EventArgs e)
         {
-            var application = OfficeAppHelper.GetApplicationVersion(WordApp, ExcelApp, out var appType);
-            LogBootstrapper.Bootstrap(appType.ToString(), application);
+            var applicationVersion = OfficeAppHelper.GetApplicationVersion(WordApp, ExcelApp, out var appType);
+            LogBootstrapper.Bootstrap(appType.ToString(), applicationVersion);
 
             _container = IoC.LetThereBeIoC();
         }
@@ -179,9 +179,9 @@ namespace OfficeAddin
         {
             using (var scope = _container.BeginLifetimeScope())
             {
-                var officeModule = scope.Resolve<IWordOpenFileState>();
+                var openFileState = scope.Resolve<IWordOpenFileState>();
 
-                FileChange(officeModule, fileNames);
+                FileChange(openFileState, fileNames);
             }
         }
 
@@ -189,18 +189,18 @@ namespace OfficeAddin
         /// Adds every file that is currently open first, then removes and registry-closes any
         /// tracked file missing from the list. With an empty list, every tracked file is closed.
         /// </summary>
-        private void FileChange(IOpenFileState officeModule, List<string> fileNames)
+        private void FileChange(IOpenFileState openFileState, List<string> fileNames)
         {
             foreach (var fileName in fileNames)
             {
-                officeModule.AddOpenFile(fileName);
+                openFileState.AddOpenFile(fileName);
             }
 
-            var removedFiles = officeModule.GetAllNotInList(fileNames);
+            var removedFiles = openFileState.GetAllNotInList(fileNames);
 
             foreach (var file in removedFiles)
             {
-                officeModule.RemoveOpenFileAndUpdateRegistry(file, true);
+                openFileState.RemoveOpenFileAndUpdateRegistry(file, true);
             }
         }
 
@@ -208,16 +208,16 @@ namespace OfficeAddin
         {
             using (var scope = _container.BeginLifetimeScope())
             {
-                var officeModule = scope.Resolve<IExcelOpenFileState>();
+                var openFileState = scope.Resolve<IExcelOpenFileState>();
 
-                FileChange(officeModule, fileNames);
+                FileChange(openFileState, fileNames);
             }
 
             using (var scope = _container.BeginLifetimeScope())
             {
-                var officeModule = scope.Resolve<IExcelOpenFileState>();
+                var openFileState = scope.Resolve<IExcelOpenFileState>();
 
-                FileChange(officeModule, fileNames);
+                FileChange(openFileState, fileNames);
             }
         }
 
@@ -236,7 +236,7 @@ namespace OfficeAddin
 
             using (var scope = _container.BeginLifetimeScope())
             {
-                var officeModule = scope.Resolve<IExcelOpenFileState>();
+                var openFileState = scope.Resolve<IExcelOpenFileState>();
 
                 // When the window closes because editing was enabled, the file stays open in a
                 // normal window, so it is only dropped from tracking and the registry is not
@@ -245,11 +245,11 @@ namespace OfficeAddin
                 {
                     Log.Verbose("Protected workbook was enabled for editing {FileName}", filename);
                     Log.Verbose("Protected workbook removed from opened workbooks list {FileName}", filename);
-                    officeModule.RemoveOpenFile(filename);
+                    openFileState.RemoveOpenFile(filename);
                     return;
                 }
 
-                officeModule.RemoveOpenFileAndUpdateRegistry(filename, true);
+                openFileState.RemoveOpenFileAndUpdateRegistry(filename, true);
             }
         }
 
@@ -266,7 +266,7 @@ namespace OfficeAddin
 
             using (var scope = _container.BeginLifetimeScope())
             {
-                var officeModule = scope.Resolve<IWordOpenFileState>();
+                var openFileState = scope.Resolve<IWordOpenFileState>();
 
                 // Same rule as for Excel: enabling editing is not a close, so the registry status
                 // is left unchanged.
@@ -274,36 +274,36 @@ namespace OfficeAddin
                 {
                     Log.Verbose("Protected document was enabled for editing {FileName}", filename);
                     Log.Verbose("Protected document removed from opened documents list {FileName}", filename);
-                    officeModule.RemoveOpenFile(filename);
+                    openFileState.RemoveOpenFile(filename);
                     return;
                 }
 
-                officeModule.RemoveOpenFileAndUpdateRegistry(filename, true);
+                openFileState.RemoveOpenFileAndUpdateRegistry(filename, true);
             }
         }
 
-        private void adxExcelAppEvents1_ProtectedViewWindowOpen(object sender, object protectedViewWindow)
+        private void adxExcelAppEvents1_ProtectedViewWindowOpen(object sender, object window)
         {
-            var protectedViewWindow1 = protectedViewWindow as Excel.ProtectedViewWindow;
+            var protectedViewWindow = window as Excel.ProtectedViewWindow;
             // If the cast fails, filename is null and null is passed to AddOpenFile.
-            var filename = protectedViewWindow1?.Workbook.FullName.ToLower();
+            var filename = protectedViewWindow?.Workbook.FullName.ToLower();
             
             using (var scope = _container.BeginLifetimeScope())
             {
-                var officeModule = scope.Resolve<IExcelOpenFileState>();
-                officeModule.AddOpenFile(filename);
+                var openFileState = scope.Resolve<IExcelOpenFileState>();
+                openFileState.AddOpenFile(filename);
             }
         }
 
-        private void adxWordAppEvents1_ProtectedViewWindowOpen(object sender, object protectedViewWindow)
+        private void adxWordAppEvents1_ProtectedViewWindowOpen(object sender, object window)
         {
-            var protectedViewWindow1 = protectedViewWindow as Word.ProtectedViewWindow;
-            var filename = protectedViewWindow1?.Document.FullName.ToLower();
+            var protectedViewWindow = window as Word.ProtectedViewWindow;
+            var filename = protectedViewWindow?.Document.FullName.ToLower();
 
             using (var scope = _container.BeginLifetimeScope())
             {
-                var officeModule = scope.Resolve<IWordOpenFileState>();
-                officeModule.AddOpenFile(filename);
+                var openFileState = scope.Resolve<IWordOpenFileState>();
+                openFileState.AddOpenFile(filename);
             }
         }
 

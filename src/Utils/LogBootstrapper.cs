@@ -29,10 +29,10 @@ namespace OfficeAddin.Utils
                 level = LogEventLevel.Verbose;
             }
 
-            var switch1 = new LoggingLevelSwitch(level);
+            var levelSwitch = new LoggingLevelSwitch(level);
 
             Log.Logger = new LoggerConfiguration()
-                .MinimumLevel.ControlledBy(switch1)
+                .MinimumLevel.ControlledBy(levelSwitch)
                 .Enrich.WithMachineName()
                 .Enrich.WithEnvironmentUserName()
                 .Enrich.WithProperty(nameof(LogFields.ApplicationName), "HowNow.OfficeAddin")
