@@ -212,13 +212,6 @@ namespace OfficeAddin
 
                 FileChange(openFileState, fileNames);
             }
-
-            using (var scope = _container.BeginLifetimeScope())
-            {
-                var openFileState = scope.Resolve<IExcelOpenFileState>();
-
-                FileChange(openFileState, fileNames);
-            }
         }
 
         private void adxExcelAppEvents1_ProtectedViewWindowBeforeClose(object sender, ADXExcelProtectedViewWindowBeforeCloseEventArgs e)

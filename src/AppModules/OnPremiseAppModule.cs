@@ -193,9 +193,7 @@ namespace OfficeAddin.AppModules
                 var doc = wordApp.ActiveDocument;
                 docFilePath = DocumentDetails.GetDocumentFilePath(doc);
                 Marshal.ReleaseComObject(doc);
-                disabledMessage = GetDisabledAddToHowNowButtonMessage(
-                    Helpers.OfficeAppHelper.GetApplication(wordApp, excelApp)
-                );
+                disabledMessage = GetDisabledAddToHowNowButtonMessage(appType);
             }
 
             if (appType == AppType.Excel && excelApp.ActiveWorkbook != null)
@@ -203,9 +201,7 @@ namespace OfficeAddin.AppModules
                 var workbook = excelApp.ActiveWorkbook;
                 docFilePath = DocumentDetails.GetDocumentFilePath(workbook);
                 Marshal.ReleaseComObject(workbook);
-                disabledMessage = GetDisabledAddToHowNowButtonMessage(
-                    Helpers.OfficeAppHelper.GetApplication(wordApp, excelApp)
-                );
+                disabledMessage = GetDisabledAddToHowNowButtonMessage(appType);
             }
 
             return new Tuple<bool, string>(IsDocSavedInHowNow(docFilePath), disabledMessage);

@@ -264,7 +264,7 @@ namespace OfficeAddin.AppModules
 
             // The comparison is case-insensitive because Windows paths are case-insensitive. The folder
             // ends with a separator, so a sibling folder whose name starts the same is not inside it.
-            return Path.GetFullPath(Path.GetFullPath(filePath))
+            return Path.GetFullPath(filePath)
                 .StartsWith(Path.GetFullPath(directoryInfo.FullName).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar,
                     StringComparison.OrdinalIgnoreCase);
         }

@@ -22,11 +22,10 @@ namespace OfficeAddin.HowNow
             var data = new IniData();
             var builder = new StringBuilder(255);
 
-            var proInfos = typeof(IniData).GetProperties();
-            foreach (var info in proInfos)
+            var propertyInfos = typeof(IniData).GetProperties();
+            foreach (var propertyInfo in propertyInfos)
             {
-                GetPrivateProfileString("HowNow", info.Name, string.Empty, builder, 255, path);
-                var propertyInfo = data.GetType().GetProperty(info.Name);
+                GetPrivateProfileString("HowNow", propertyInfo.Name, string.Empty, builder, 255, path);
 
                 if (propertyInfo.PropertyType.FullName == "System.String")
                 {
